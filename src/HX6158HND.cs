@@ -8,8 +8,6 @@ using ChipCommon.Interfaces;
 using Nova.DMLayer.Object.Cabinet;
 using Nova.DMLayer.Object.ScanBoard;
 using System.Runtime.InteropServices;
-using Nova.DMLayer.Object.Cabinet.CabinetConvertHelper;
-using Nova.DMLayer.Object.MessageLog;
 using Nova.DMLayer.Common.Data;
 using ChipCommon.Enums;
 using PDLayer.Bin;
