@@ -101,8 +101,7 @@ namespace DecodeChip_HX6158HND
                 return;
             }
             var data = readScanBoardParam.Address200Data;
-            // Bit 0x10 of byte 398 set means enhance is off; clear means on. This is the inverse
-            // of the flag GetPackages writes.
+            // Bit 0x10 of byte 398 set means enhance is off; clear means on, as GetPackages writes it.
             ShadowEliminationEnhance = (data[398] & 0x10) == 0x10 ? 0 : 1;
             if (this.ShadowEliminationEnhance > 0)
             {
